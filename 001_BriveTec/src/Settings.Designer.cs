@@ -20,6 +20,26 @@ namespace BriveTec
             }
         }
 
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://localhost/login")]
+        public string SM2UserLogin
+        {
+            get
+            {
+                return ((string)(this["SM2UserLogin"]));
+            }
+        }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://localhost/feedback")]
+        public string SM2FeedbackSite
+        {
+            get
+            {
+                return ((string)(this["SM2FeedbackSite"]));
+            }
+        }
+
         #endregion
     }
 }

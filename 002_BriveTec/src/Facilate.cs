@@ -19,7 +19,7 @@ namespace BriveTec
         private const string AgentAppName = "BriveTec_Agent.exe";
         private const string LicenseChangerAppName = "LicenseChanger.exe";
         private const string UpdateDownloadAppName = "SM2Upd.exe";
-        private const string AppFolderName = "BriveTec";
+        internal const string AppFolderName = "BriveTec";
 
         #endregion
 
@@ -217,7 +217,7 @@ namespace BriveTec
                             break;
 
                         default:
-                            throw new InvalidEnumArgumentException(message.WhichOption.ToString(), 7, typeof (PipeMessage.MessageOption));
+                            throw new InvalidEnumArgumentException(message.WhichOption.ToString(), (int)message.WhichOption, typeof (PipeMessage.MessageOption));
                     }
                 }
                 catch (System.Exception e)

@@ -46,7 +46,16 @@ namespace BriveTec
             Agent_ValidLicense,
             Agent_InvalidLicense,
             Agent_CurrentLicense,
-            Agent_WebServiceUnavailable
+            Agent_WebServiceUnavailable,
+            StartAgent,
+            ActivateForm,
+            PCReady,
+            CheckForUpdateFromWebAutomatically,
+            CheckForUpdateFromWebAutomaticallyViaSchtasks,
+            SaveLastCheckUpdateDate,
+            CheckForUpdateFromWebManually,
+            StartBackgroundIsLatestCheck,
+            SkipCheckForUpdateFromWeb
         }
 
         public MessageOption WhichOption

@@ -12,7 +12,7 @@ namespace BriveTec
     [ComVisible(false)]
     public static class PipeMessageConverter<T> where T : class
     {
-        public static void SendBinary(T serializableObject, FileStream fileStream)
+        public static void SendBinary(T serializableObject, Stream fileStream)
         {
             BinaryFormatter binaryFormatter = new BinaryFormatter();
             binaryFormatter.Serialize(fileStream, serializableObject);
@@ -21,7 +21,7 @@ namespace BriveTec
             fileStream.Flush();
         }
 
-        public static T LoadFromBinary(FileStream fileStream)
+        public static T LoadFromBinary(Stream fileStream)
         {
             try
             {
