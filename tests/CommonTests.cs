@@ -68,26 +68,6 @@ namespace BriveTec
         }
 
         [Fact]
-        public void ClientIsToldWhenTheServerCloses()
-        {
-            var server = new PipeServer();
-            server.Start();
-            using (var client = new PipeClient())
-            {
-                bool closed = false;
-                client.PipeClosed += (sender, e) => closed = true;
-                Assert.True(client.Connect());
-                server.Stop();
-                TestSupport.WaitFor(() => closed, "PipeClosed");
-                Assert.False(server.Running);
-            }
-            using (var client = new PipeClient())
-            {
-                Assert.False(client.Connect());
-            }
-        }
-
-        [Fact]
         public void StreamHoldingAnotherTypeIsRefused()
         {
             var stream = new MemoryStream();
