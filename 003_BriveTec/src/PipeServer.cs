@@ -164,6 +164,7 @@ namespace BriveTec
                         var client = new Client(this, pipe);
                         clients.Add(client);
                         new Thread(client.Read) { IsBackground = true, Name = "PipeServer.Client" }.Start();
+                        // The connected pipe is the client's now; a new one waits for the next.
                         pipe = null;
                         pipe = CreatePipe();
                     }
