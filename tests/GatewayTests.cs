@@ -6,7 +6,6 @@ using System.Linq;
 using System.Reflection;
 using System.ServiceProcess;
 using System.Threading;
-using Microsoft.Win32;
 using Xunit;
 
 namespace BriveTec
@@ -36,25 +35,16 @@ namespace BriveTec
             client.SendMessage(new PipeMessage { WhichOption = option, WhatParameters = parameters, FromProcessId = fromProcessId });
         }
 
-        private static RegistryKey Settings()
-        {
-            return Registry.LocalMachine.CreateSubKey(@"SOFTWARE\BriveTec");
-        }
-
         private static string LastUpdate()
         {
-            using (RegistryKey key = Settings())
-            {
-                return key.GetValue("LastUpdate") as string;
-            }
+            return new BriveTecSettings()["LastUpdate"];
         }
 
         private static void SetLastUpdate(string value)
         {
-            using (RegistryKey key = Settings())
-            {
-                key.SetValue("LastUpdate", value);
-            }
+            var settings = new BriveTecSettings();
+            settings["LastUpdate"] = value;
+            settings.Save();
         }
 
         [Fact]

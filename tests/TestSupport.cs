@@ -43,7 +43,7 @@ namespace BriveTec
         {
             var entries = new List<EventLogEntry>();
             var log = new EventLog("Application");
-            for (int index = count; index < EntryCount(); index++)
+            for (int index = count, total = EntryCount(); index < total; index++)
             {
                 try
                 {

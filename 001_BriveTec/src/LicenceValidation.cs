@@ -65,26 +65,12 @@ namespace BriveTec
         /// <returns>true when the key has that form</returns>
         public bool PerformBasicKeyValidation(string key)
         {
-            if (string.IsNullOrEmpty(key) || key.Length > MaxKeyLength)
+            if (string.IsNullOrEmpty(key) || key.Length > MaxKeyLength || key != RemoveInvalidLicenseChars(key))
             {
                 return false;
             }
 
-            foreach (string group in key.Split('-'))
-            {
-                if (group.Length == 0)
-                {
-                    return false;
-                }
-                foreach (char c in group)
-                {
-                    if (!char.IsLetterOrDigit(c))
-                    {
-                        return false;
-                    }
-                }
-            }
-            return true;
+            return Array.IndexOf(key.Split('-'), string.Empty) < 0;
         }
 
         /// <summary>

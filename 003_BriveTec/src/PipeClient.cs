@@ -86,27 +86,14 @@ namespace BriveTec
 
         private void Read()
         {
-            try
+            PipeServer.ReadUntilClosed(pipe, message =>
             {
-                while (true)
+                MessageReceivedHandler handler = MessageReceived;
+                if (handler != null)
                 {
-                    PipeMessage message = PipeMessageConverter<PipeMessage>.LoadFromBinary(pipe);
-                    MessageReceivedHandler handler = MessageReceived;
-                    if (message != null && handler != null)
-                    {
-                        handler(message);
-                    }
+                    handler(message);
                 }
-            }
-            catch (ThreadInterruptedException)
-            {
-            }
-            catch (IOException)
-            {
-            }
-            catch (ObjectDisposedException)
-            {
-            }
+            });
 
             EventHandler closed = PipeClosed;
             if (!closing && closed != null)

@@ -139,6 +139,35 @@ namespace BriveTec
             Stop();
         }
 
+        /// <summary>
+        /// Reads messages from the pipe and hands each on, until the pipe closes.
+        /// </summary>
+        /// <param name="pipe">the pipe to read</param>
+        /// <param name="handle">what is done with each message</param>
+        internal static void ReadUntilClosed(Stream pipe, Action<PipeMessage> handle)
+        {
+            try
+            {
+                while (true)
+                {
+                    PipeMessage message = PipeMessageConverter<PipeMessage>.LoadFromBinary(pipe);
+                    if (message != null)
+                    {
+                        handle(message);
+                    }
+                }
+            }
+            catch (ThreadInterruptedException)
+            {
+            }
+            catch (IOException)
+            {
+            }
+            catch (ObjectDisposedException)
+            {
+            }
+        }
+
         private static NamedPipeServerStream CreatePipe()
         {
             return new NamedPipeServerStream(PipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances);
@@ -230,26 +259,7 @@ namespace BriveTec
             /// </summary>
             internal void Read()
             {
-                try
-                {
-                    while (true)
-                    {
-                        PipeMessage message = PipeMessageConverter<PipeMessage>.LoadFromBinary(pipe);
-                        if (message != null)
-                        {
-                            server.OnMessageReceived(this, message);
-                        }
-                    }
-                }
-                catch (ThreadInterruptedException)
-                {
-                }
-                catch (IOException)
-                {
-                }
-                catch (ObjectDisposedException)
-                {
-                }
+                ReadUntilClosed(pipe, message => server.OnMessageReceived(this, message));
                 server.Drop(this);
             }
 
