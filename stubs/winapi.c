@@ -94,6 +94,12 @@ int FormatMessage(int flags, void *source, int id, int language, char **buffer, 
     return (int)strlen(*buffer);
 }
 
+void *LocalFree(void *memory)
+{
+    free(memory);
+    return NULL;
+}
+
 /* Converts a UTF-16 string to a new UTF-8 string. */
 static char *to_utf8(const uint16_t *text)
 {

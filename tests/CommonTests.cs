@@ -78,6 +78,16 @@ namespace BriveTec
         }
 
         [Fact]
+        public void SemaphoreFailedExceptionIsReadBackByTheBinaryFormatter()
+        {
+            var stream = new MemoryStream();
+            new BinaryFormatter().Serialize(stream, new SemaphoreFailedException());
+            stream.Position = 0;
+
+            Assert.IsType<SemaphoreFailedException>(new BinaryFormatter().Deserialize(stream));
+        }
+
+        [Fact]
         public void WhichOptionSetsBroadcastByPrefix()
         {
             var message = new PipeMessage { WhichOption = PipeMessage.MessageOption.Agent_ValidLicense };

@@ -67,7 +67,7 @@ namespace BriveTec
             SetLastUpdate(DateTime.Today.AddDays(-30).ToString("d"));
             Send(PipeMessage.MessageOption.CheckForUpdateFromWebAutomatically);
             TestSupport.WaitForLicenseChanger(count, "/U /SILENT");
-            Assert.Equal(DateTime.Today.ToString("m"), LastUpdate());
+            Assert.Equal(DateTime.Today.ToString("d"), LastUpdate());
 
             int since = TestSupport.EntryCount();
             Send(PipeMessage.MessageOption.CheckForUpdateFromWebAutomaticallyViaSchtasks);
@@ -82,7 +82,7 @@ namespace BriveTec
         {
             SetLastUpdate(DateTime.Today.AddDays(-30).ToString("d"));
             Send(PipeMessage.MessageOption.SaveLastCheckUpdateDate);
-            TestSupport.WaitFor(() => LastUpdate() == DateTime.Today.ToString("m"), "LastUpdate");
+            TestSupport.WaitFor(() => LastUpdate() == DateTime.Today.ToString("d"), "LastUpdate");
         }
 
         [Fact]

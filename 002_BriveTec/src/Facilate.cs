@@ -299,7 +299,7 @@ namespace BriveTec
         private static void SaveLastUpdatedDate()
         {
             var settings = new BriveTecSettings();
-            settings["LastUpdate"] = System.DateTime.Today.ToString("m");
+            settings["LastUpdate"] = System.DateTime.Today.ToString("d");
             settings.Save();
         }
 
@@ -313,7 +313,7 @@ namespace BriveTec
 
             if (settings["LastUpdate"] == null)
             {
-                settings["LastUpdate"] = System.DateTime.MinValue.ToString("m");
+                settings["LastUpdate"] = System.DateTime.MinValue.ToString("d");
                 settings.Save();
             }
 

@@ -312,7 +312,7 @@ namespace BriveTec
             CallingConvention = CallingConvention.StdCall)]
         private static extern bool CloseHandle(IntPtr hObject);
 
-        [DllImport("wtsapi32.dll", EntryPoint = "WTSEnumerateSessions", CharSet = CharSet.Auto)]
+        [DllImport("wtsapi32.dll", EntryPoint = "WTSEnumerateSessions", CharSet = CharSet.Auto, SetLastError = true)]
         private static extern Boolean WTSEnumerateSessions(
             IntPtr hServer,
             [MarshalAs(UnmanagedType.U4)] Int32 Reserved,
@@ -322,7 +322,10 @@ namespace BriveTec
 
         [DllImport("kernel32.dll", EntryPoint = "FormatMessage")]
         private static extern int FormatMessage(int dwFlags, IntPtr lpSource, int dwMessageId, int dwLanguageId,
-                                                out StringBuilder lpBuffer, int nSize, IntPtr va_list);
+                                                out IntPtr lpBuffer, int nSize, IntPtr va_list);
+
+        [DllImport("kernel32.dll", EntryPoint = "LocalFree")]
+        private static extern IntPtr LocalFree(IntPtr hMem);
         #endregion
 
         /// <summary>
@@ -343,7 +346,7 @@ namespace BriveTec
             {
                 string appPath = Path.Combine(basePath, appName);
                 var psi = new ProcessStartInfo(appPath, param) { WorkingDirectory = basePath, UseShellExecute = false};
-                Process.Start(psi);
+                Process.Start(psi)?.Dispose();
             }
             catch (Exception ex)
             {
@@ -589,9 +592,8 @@ EventLogEntryType.Error);
     SERVICENAME,
     GetMessageString(GetLastError()),
     EventLogEntryType.Error);
+                DestroyEnvironmentBlock(envBlock);
             }
-
-            CloseHandle(primaryToken);
         }
 
 
@@ -603,7 +605,7 @@ EventLogEntryType.Error);
         /// <returns>The error message for the error code provided.</returns>
         private static string GetMessageString(int errorCode)
         {
-            StringBuilder lpMsgBuf;
+            IntPtr lpMsgBuf;
             int dwChars;
 
             dwChars = FormatMessage(FORMAT_MESSAGE_ALLOCATE_BUFFER |
@@ -616,7 +618,9 @@ EventLogEntryType.Error);
                          0,
                          IntPtr.Zero);
 
-            return lpMsgBuf.ToString();
+            string message = Marshal.PtrToStringAnsi(lpMsgBuf);
+            LocalFree(lpMsgBuf);
+            return message;
         }
 
         /// <summary>

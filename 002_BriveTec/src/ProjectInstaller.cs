@@ -83,11 +83,12 @@ namespace BriveTec
 
             try
             {
-                var sc = new ServiceController(serviceInstaller1.ServiceName);
-
-                sc.Start();
-                sc.WaitForStatus(ServiceControllerStatus.Running, System.TimeSpan.FromSeconds(30));
-                sc.Close();
+                using (var sc = new ServiceController(serviceInstaller1.ServiceName))
+                {
+                    sc.Start();
+                    sc.WaitForStatus(ServiceControllerStatus.Running, System.TimeSpan.FromSeconds(30));
+                    sc.Close();
+                }
             }
             catch (System.Exception ex)
             {
