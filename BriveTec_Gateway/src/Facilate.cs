@@ -30,7 +30,7 @@ namespace BriveTec
 
         private readonly System.TimeSpan delayTime = new System.TimeSpan(0, 2, 0);
         private readonly System.TimeSpan intervalTime = new System.TimeSpan(1, 0, 0, 0, 0);
-        private readonly System.TimeSpan disableTime = new System.TimeSpan(0, 0, 0, 0, -1);
+        private readonly System.TimeSpan disableTime = Timeout.InfiniteTimeSpan;
 
         private int processID;
         private Timer oTimer;
@@ -74,8 +74,7 @@ namespace BriveTec
 
                 canReadSendMessage = true;
 
-                var tm = new TimerCallback(OnTimedEvent);              
-                oTimer = new Timer(tm, null, delayTime, intervalTime);
+                oTimer = new Timer(OnTimedEvent, null, delayTime, intervalTime);
             }
             else
             {
@@ -108,7 +107,7 @@ namespace BriveTec
         }
 
         /// <summary>
-        /// The event that is raised when the server process receives message from the pipe pipe
+        /// The event that is raised when the server process receives message from the pipe
         /// </summary>
         /// <param name="client">the client</param>
         /// <param name="message">the message received from the pipe</param>
@@ -317,8 +316,7 @@ namespace BriveTec
                 settings.Save();
             }
 
-            var date = System.Convert.ToDateTime(settings["LastUpdate"]);
-            return date;
+            return System.Convert.ToDateTime(settings["LastUpdate"]);
         }
 
         /// <summary>
