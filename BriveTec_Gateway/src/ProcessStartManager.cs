@@ -390,16 +390,16 @@ namespace BriveTec
                 {
                     var sessionInfoList = new List<WTS_SESSION_INFO>(count);
 
-                    Int64 dataSize = ppSessionInfo.ToInt64();
+                    Int64 sessionInfoAddress = ppSessionInfo.ToInt64();
 
                     for (int i = 0; i < count; i++)
                     {
                         var sessionInfo = (WTS_SESSION_INFO)Marshal.PtrToStructure(
-                            new System.IntPtr(dataSize), typeof(WTS_SESSION_INFO));
+                            new System.IntPtr(sessionInfoAddress), typeof(WTS_SESSION_INFO));
 
                         sessionInfoList.Add(sessionInfo);
 
-                        dataSize += Marshal.SizeOf(typeof(WTS_SESSION_INFO));
+                        sessionInfoAddress += Marshal.SizeOf(typeof(WTS_SESSION_INFO));
                     }
 
                     return sessionInfoList;
@@ -527,8 +527,7 @@ namespace BriveTec
             }
 
             IntPtr envBlock = IntPtr.Zero;
-            bool createEnvBlock = CreateEnvironmentBlock(out envBlock, primaryToken, 0);
-            if (!createEnvBlock)
+            if (!CreateEnvironmentBlock(out envBlock, primaryToken, 0))
             {
                 EventLogger.WriteEntry(
 SERVICENAME,
@@ -536,9 +535,7 @@ GetMessageString(GetLastError()),
 EventLogEntryType.Error);
             }
 
-            bool res = ImpersonateLoggedOnUser(primaryToken);
-
-            if (res)
+            if (ImpersonateLoggedOnUser(primaryToken))
             {
                 uint dwCreationFlags = (uint)(CreationFlags.CREATE_UNICODE_ENVIRONMENT | CreationFlags.NORMAL_PRIORITY_CLASS);
 
@@ -567,9 +564,7 @@ EventLogEntryType.Error);
                 CloseHandle(procInfo.hThread);
                 CloseHandle(procInfo.hProcess);
 
-                bool destroyEnvironment = DestroyEnvironmentBlock(envBlock);
-
-                if (!destroyEnvironment)
+                if (!DestroyEnvironmentBlock(envBlock))
                 {
                     EventLogger.WriteEntry(
                         SERVICENAME,
@@ -605,9 +600,8 @@ EventLogEntryType.Error);
         private static string GetMessageString(int errorCode)
         {
             IntPtr lpMsgBuf;
-            int dwChars;
 
-            dwChars = FormatMessage(FORMAT_MESSAGE_ALLOCATE_BUFFER |
+            FormatMessage(FORMAT_MESSAGE_ALLOCATE_BUFFER |
                          FORMAT_MESSAGE_FROM_SYSTEM |
                          FORMAT_MESSAGE_IGNORE_INSERTS,
                          IntPtr.Zero,
