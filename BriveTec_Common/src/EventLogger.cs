@@ -89,16 +89,14 @@ namespace BriveTec {
 
             System.IO.FileStream fs = new System.IO.FileStream(logFileName, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write);
 
-            using (System.IO.StreamWriter m_streamWriter = new System.IO.StreamWriter(fs)) {
+            using (System.IO.StreamWriter streamWriter = new System.IO.StreamWriter(fs)) {
 
                 // OpenOrCreate starts at offset zero, so seeking to the end is what makes each
                 // call append instead of overwriting existing lines.
-                m_streamWriter.BaseStream.Seek(0, System.IO.SeekOrigin.End);
-                System.Text.StringBuilder sbContents = new System.Text.StringBuilder();
+                streamWriter.BaseStream.Seek(0, System.IO.SeekOrigin.End);
                 // Timestamp uses local time and the current culture's default format.
-                sbContents.Append(DateTime.Now.ToString()).Append(" - ").Append(message);
-                m_streamWriter.WriteLine(sbContents.ToString());
-                m_streamWriter.Flush();
+                streamWriter.WriteLine(DateTime.Now.ToString() + " - " + message);
+                streamWriter.Flush();
             }
 
 

@@ -69,7 +69,7 @@ namespace BriveTec
                 this.option = value;
                 // Broadcast follows the name prefix: every Agent_ option broadcasts and every
                 // Gateway_ option does not. Set ShallBroadcast after this to override it.
-                this.broadcast = (value.ToString().ToUpper().StartsWith("AGENT")) ? true : false;
+                this.broadcast = value.ToString().ToUpper().StartsWith("AGENT");
             }
         }
 

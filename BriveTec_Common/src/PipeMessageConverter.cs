@@ -12,27 +12,25 @@ namespace BriveTec
     [ComVisible(false)]
     public static class PipeMessageConverter<T> where T : class
     {
-        public static void SendBinary(T serializableObject, Stream fileStream)
+        public static void SendBinary(T serializableObject, Stream stream)
         {
             BinaryFormatter binaryFormatter = new BinaryFormatter();
-            binaryFormatter.Serialize(fileStream, serializableObject);
+            binaryFormatter.Serialize(stream, serializableObject);
             // Flushing pushes the whole message into the pipe so the reader's Deserialize is not
             // left waiting on buffered bytes.
-            fileStream.Flush();
+            stream.Flush();
         }
 
-        public static T LoadFromBinary(Stream fileStream)
+        public static T LoadFromBinary(Stream stream)
         {
             try
             {
-                T deserializedObject = null;
                 BinaryFormatter binaryFormatter = new BinaryFormatter();
                 // Only types collected from T are bound, so the stream cannot make the formatter
                 // create other types.
                 binaryFormatter.Binder = new RestrictedBinder();
                 // A root object of another type yields null rather than an exception.
-                deserializedObject = binaryFormatter.Deserialize(fileStream) as T;
-                return deserializedObject;
+                return binaryFormatter.Deserialize(stream) as T;
             }
             catch (SerializationException ex)
             {
